@@ -94,6 +94,15 @@ namespace DranoTia
         {
             _cacheTime = -1f;
         }
+
+        /// <summary>
+        /// Drops destroyed containers from All.
+        /// </summary>
+
+        internal static void Prune()
+        {
+            All.RemoveAll(c => c == null);
+        }
     }
 
     [HarmonyPatch(typeof(Container), "Awake")]

@@ -1,11 +1,74 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using BepInEx;
+using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
 
 namespace DranoTia
 {
+    /// <summary>Das Plugin: bindet die Konfiguration, wendet die Patches an und treibt die Tasten und Ticks an.</summary>
+    [BepInPlugin(Guid, "DranoTia QoL", "1.0.0")]
+    internal class Plugin : BaseUnityPlugin
+    {
+        internal const string Guid = "galreren.qol";
+        internal static Plugin Instance;
+        /// <summary>The pickable that the bulk harvest is picking right now; null otherwise.</summary>
+        internal static Pickable Collect;
+
+        private void Awake()
+        {
+            Instance = this;
+            Cfg.Bind(Config);
+            // BepInEx keeps values whose key nothing bound in a non-public property.
+            var orphans = AccessTools.Property(typeof(ConfigFile), "OrphanedEntries")?.GetValue(Config) as IDictionary;
+            if (Cfg.Migrate(Config, orphans) > 0) Config.Save();
+            InventorySize.Hook();
+            CustomSkills.Init();
+            Exploration.Init();
+
+            var harmony = new Harmony(Guid);
+            int classes = 0;
+            foreach (Type t in AccessTools.GetTypesFromAssembly(typeof(Plugin).Assembly))
+            {
+                if (t.GetCustomAttributes(typeof(HarmonyPatch), false).Length == 0) continue;
+                try { harmony.CreateClassProcessor(t).Patch(); classes++; }
+                catch (Exception e) { LogWarn("Patch " + t.Name + ": " + e.Message); }
+            }
+            LogInfo(classes + " Patch-Klassen angewendet, " + harmony.GetPatchedMethods().Count() + " Methoden gepatcht");
+        }
+
+        private void Update()
+        {
+            Clock.HandleInput();
+            TamesExtra.HandleInput();
+            ExtraSlots.HandleInput();
+            ChestFeatures.HandleInput();
+            InventoryHelpers.HandleInput();
+            CultivatorBushes.Tick();
+            BeltSlot.Tick();
+            CultivatorGrid.Tick();
+            CustomSkills.Tick();
+            ExtraSlots.Tick();
+            InventoryHelpers.Tick();
+            TamesExtra.Tick();
+            PortalMenu.Update();
+            PortalUI.Update();
+        }
+
+        private void OnGUI()
+        {
+            Clock.OnGUI();
+            CultivatorGrid.OnGUI();
+            PortalMenu.OnGUI();
+        }
+
+        internal static void LogInfo(string msg) => Instance?.Logger.LogInfo(msg);
+        internal static void LogWarn(string msg) => Instance?.Logger.LogWarning(msg);
+    }
+
     #region KULTIVATOR PILZE UND BUESCHE
     /// <summary>Pflanzt Büsche und Pilze mit dem Kultivator (nur bei den in der Konfig genannten Stücken).</summary>
     internal static class CultivatorBushes
