@@ -188,6 +188,9 @@ public class Player : Humanoid
     private int m_placeRotation;
     private CraftingStation m_currentStation;
     private readonly Dictionary<string, string> m_uniques = new Dictionary<string, string>();
+    private bool m_teleporting;
+    private Vector3 m_teleportTargetPos;
+    private Quaternion m_teleportTargetRot;
 
     protected override void Awake()
     {
@@ -200,6 +203,7 @@ public class Player : Humanoid
 
     private void Update()
     {
+        UpdateTeleport();
         if (this == m_localPlayer) UpdatePlacement(true, Time.deltaTime);
     }
 
@@ -211,7 +215,7 @@ public class Player : Humanoid
     public void RaiseSkill(Skills.SkillType skill, float value = 1f) => m_skills.RaiseSkill(skill, value);
     public float GetSkillFactor(Skills.SkillType skill) => m_skills.GetSkillFactor(skill);
     public Ship GetControlledShip() => m_controlledShip;
-    public bool IsTeleporting() => false;
+    public bool IsTeleporting() => m_teleporting;
     public bool IsEquipActionQueued(ItemDrop.ItemData item) => false;
     public bool IsTeleportable(bool allowAllItems) => allowAllItems || m_inventory.GetAllItems().All(i => i.m_shared.m_teleportable);
 
@@ -222,10 +226,21 @@ public class Player : Humanoid
 
     public void OnSpawned(bool spawnValkyrie) { }
 
+    /// <summary>Starts a teleport; the player arrives in the next frame (UpdateTeleport).</summary>
     public bool TeleportTo(Vector3 pos, Quaternion rot, bool distantTeleport)
     {
-        transform.SetPositionAndRotation(pos, rot);
+        if (m_teleporting) return false;
+        m_teleporting = true;
+        m_teleportTargetPos = pos;
+        m_teleportTargetRot = rot;
         return true;
+    }
+
+    private void UpdateTeleport()
+    {
+        if (!m_teleporting) return;
+        transform.SetPositionAndRotation(m_teleportTargetPos, m_teleportTargetRot);
+        m_teleporting = false;
     }
 
     public bool TryGetUniqueKeyValue(string key, out string value) => m_uniques.TryGetValue(key, out value);
