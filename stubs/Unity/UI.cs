@@ -121,7 +121,7 @@ namespace UnityEngine.UI
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         [SerializeField] private string m_Text = "";
-        public int characterLimit;
+        public int characterLimit { get; set; }
         public ContentType contentType;
         public string text
         {
