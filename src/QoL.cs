@@ -384,6 +384,7 @@ namespace DranoTia
         static IEnumerator CloseLater(Door door)
         {
             yield return new WaitForSeconds(Cfg.AutoCloseDelay.Value);
+            bool wasNear = false;
             while (door)
             {
                 var nv = door.GetComponent<ZNetView>();
@@ -396,15 +397,17 @@ namespace DranoTia
                     if (p && Vector3.Distance(p.transform.position, door.transform.position) < Cfg.AutoCloseDistance.Value)
                     { nearby = true; break; }
                 }
-                if (!nearby)
+                if (!nearby && !wasNear)
                 {
                     // Ownership is claimed first so the state change is written by the owner.
                     if (!nv.IsOwner()) nv.ClaimOwnership();
                     nv.GetZDO().Set("state", 0);
                     yield break;
                 }
-                // While a player is within range, the check repeats every half second.
-                yield return new WaitForSeconds(0.5f);
+                // While a player is within range, the check repeats every half second. Once the
+                // last one has left, the full delay runs again before the door closes.
+                wasNear = nearby;
+                yield return new WaitForSeconds(nearby ? 0.5f : Cfg.AutoCloseDelay.Value);
             }
         }
     }
