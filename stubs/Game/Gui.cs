@@ -310,7 +310,7 @@ public class InventoryGui : MonoBehaviour
         m_crafting = Host.Child(m_inventoryRoot.gameObject, "Crafting", typeof(RectTransform)).transform as RectTransform;
         m_recipeListRoot = Host.Child(m_crafting.gameObject, "RecipeList", typeof(RectTransform)).transform as RectTransform;
         m_tabCraft = Host.Child(m_crafting.gameObject, "TabCraft", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
-        m_craftButton = Host.Child(m_crafting.gameObject, "CraftButton", typeof(RectTransform), typeof(Button), typeof(UITooltip)).GetComponent<Button>();
+        m_craftButton = Host.Child(m_crafting.gameObject, "CraftButton", typeof(RectTransform), typeof(Button), typeof(UITooltip), typeof(UnityEngine.EventSystems.EventTrigger)).GetComponent<Button>();
         Host.Child(m_craftButton.gameObject, "Text", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>().text = "Craft";
         m_recipeElementPrefab = Host.Prefab("RecipeElement", typeof(RectTransform), typeof(Button));
         Host.Child(m_recipeElementPrefab, "icon", typeof(RectTransform), typeof(Image));
@@ -322,6 +322,7 @@ public class InventoryGui : MonoBehaviour
 
     private T Part<T>(string childName) where T : Component => Host.Child(gameObject, childName, typeof(RectTransform)).GetComponent<T>();
     private void OnDestroy() { if (instance == this) instance = null; }
+    private void Update() { if (m_visible && Player.m_localPlayer != null) UpdateRecipe(Player.m_localPlayer, Time.deltaTime); }
 
     public static bool IsVisible() => instance != null && instance.m_visible;
 
