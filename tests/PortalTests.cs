@@ -103,6 +103,7 @@ namespace DranoTia.Tests
             Assert.Contains("Target: Home", gate.GetHoverText());
             Assert.True(gate.TargetFound());
             gate.Teleport(_player);
+            Host.Step();
             Assert.True(Near(new Vector3(201f, 1f, 0f), _player.transform.position), _player.transform.position.ToString());
 
             // Only one portal is the default: marking another one clears the first.
@@ -253,6 +254,7 @@ namespace DranoTia.Tests
             Assert.True(Near(Vector3.zero, _player.transform.position));
             gate.m_allowAllItems = true;
             gate.Teleport(_player);
+            Host.Step();
             Assert.True(Near(new Vector3(200f, 1f, 1f), _player.transform.position));
 
             // Without the plugin's portals the game asks for the tag.
