@@ -68,7 +68,7 @@ namespace DranoTia {
             if (zs != null && zs.GetGlobalKey(GlobalKeys.DeathDeleteItems)) return false; // Vanilla: nichts droppen
 
             // wie das Spiel; bleibt nichts Unausgerüstetes übrig, entsteht kein Grabstein
-            if (zs != null && (zs.GetGlobalKey(GlobalKeys.DeathKeepEquip) || zs.GetGlobalKey(GlobalKeys.DeathDeleteUnequipped))) inv.RemoveUnequipped();
+            if (zs != null && zs.GetGlobalKey(GlobalKeys.DeathDeleteUnequipped)) inv.RemoveUnequipped();
             // When only equipped or quest items remain, no tombstone is made.
             if (!list.Exists(i => i != null && !i.m_equipped && !i.m_shared.m_questItem)) return false;
 
@@ -91,7 +91,7 @@ namespace DranoTia {
             if (list == null) return;
             // Kept items go back to the slots they came from.
             list.AddRange(__state); // in ihre Fächer zurück (m_gridPos unberührt)
-            Util.Call(inv, "Changed", false, false);
+            Util.Call(inv, "Changed");
         }
     }
 }

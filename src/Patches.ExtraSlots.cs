@@ -69,10 +69,10 @@ namespace DranoTia
             {
                 if (it == null) continue;
                 if (it.m_gridPos.y < vh) continue;
-                // Extra-row items that KeepOnDeath rejects go to a free normal slot; once none is
-                // free, the rest stay where they are.
+                // Extra-row items that KeepOnDeath rejects go to a free normal slot, lowest row
+                // first (off the hotbar row); once none is free, the rest stay where they are.
                 if (ExtraSlots.KeepOnDeath(it, vh)) continue;
-                Vector2i n = ExtraSlots.FindFreeNormal(inv, true);
+                Vector2i n = ExtraSlots.FindFreeNormal(inv, false);
                 if (n.x < 0) break;
                 it.m_gridPos = n;
                 moved = true;
