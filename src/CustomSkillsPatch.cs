@@ -55,6 +55,19 @@ internal static class Ship_CustomFixedUpdate_Skill
 }
 
 /// <summary>
+/// Per-skill XP factors (09) scale every raise while the section is active. For example, factor 2
+/// makes Swords rise twice as fast; skills without an entry keep factor 1.
+/// </summary>
+[HarmonyPatch(typeof(Skills), nameof(Skills.RaiseSkill))]
+internal static class Skills_RaiseSkill_Factor
+{
+    private static void Prefix(Skills.SkillType skillType, ref float factor)
+    {
+        if (Cfg.SkillsEnabled.Value) factor *= Cfg.SkillFactor(skillType);
+    }
+}
+
+/// <summary>
 /// Taming gives 60, breeding 10 and feeding 2, all scaled by TameXp.
 /// </summary>
 [HarmonyPatch(typeof(Tameable), nameof(Tameable.Tame))]
