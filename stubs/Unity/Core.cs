@@ -92,12 +92,19 @@ namespace UnityEngine
             if (type == typeof(RectTransform))
             {
                 if (transform is RectTransform rt) return rt;
+                Transform old = transform;
                 var r = new RectTransform();
-                r.CopyFrom(transform);
+                r.CopyFrom(old);
                 r.m_gameObject = this;
+                // The hierarchy stays: the parent and the children now point at the new transform.
+                r.m_parent = old.m_parent;
+                if (old.m_parent != null) old.m_parent.m_children[old.m_parent.m_children.IndexOf(old)] = r;
+                foreach (Transform child in old.m_children) { child.m_parent = r; r.m_children.Add(child); }
                 m_components[0] = r;
                 return r;
             }
+            // A UI graphic (Image, TextMeshPro...) needs a RectTransform, as Unity's RequireComponent does.
+            if (typeof(UI.Graphic).IsAssignableFrom(type)) AddComponent(typeof(RectTransform));
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             if (activeInHierarchy && !IsPrefab) Host.Wake(c);
