@@ -102,13 +102,14 @@ namespace DranoTia.Tests
             var p = NewPlayer();
             var inv = p.GetInventory();
             p.RaiseSkill(Skills.SkillType.Swords, 20f);
+            float level = p.GetSkills().GetSkillLevel(Skills.SkillType.Swords);
             Set(Cfg.DeathSkillLoss, 0f);
             var helmet = Give(p, "HelmetBronze", Type.Helmet, 0, 0);
             p.EquipItem(helmet);
             var food = Give(p, "Raspberry", Type.Consumable, 5, 4, 5);
             var stone = Give(p, "Stone", Type.Material, 3, 1, 5);
             Die(p);
-            Assert.Equal(20f, p.GetSkills().GetSkillLevel(Skills.SkillType.Swords));
+            Assert.Equal(level, p.GetSkills().GetSkillLevel(Skills.SkillType.Swords));
             var grave = Object.FindObjectOfType<TombStone>();
             Assert.NotNull(grave);
             var gi = grave.GetComponent<Container>().GetInventory();
@@ -224,6 +225,7 @@ namespace DranoTia.Tests
             var p = NewPlayer();
             var inv = p.GetInventory();
             p.RaiseSkill(Skills.SkillType.Swords, 20f);
+            float level = p.GetSkills().GetSkillLevel(Skills.SkillType.Swords);
             Set(Cfg.DeathSkillLoss, 0.5f);
             var hot = Give(p, "Torch", Type.Torch, 1, 0);
             var quick = Give(p, "Mead", Type.Consumable, 2, 6, 3);
@@ -231,7 +233,8 @@ namespace DranoTia.Tests
             var stone = Give(p, "Stone", Type.Material, 3, 1, 5);
             Set(Cfg.DeathKeepInventory, true);
             Die(p);
-            Assert.Equal(17.5f, p.GetSkills().GetSkillLevel(Skills.SkillType.Swords), 3);
+            // The game's loss 0.25 halved: an eighth of the level goes.
+            Assert.Equal(level * 0.875f, p.GetSkills().GetSkillLevel(Skills.SkillType.Swords), 3);
             Assert.Null(Object.FindObjectOfType<TombStone>());
             Assert.Equal((5, 4), At(food));
             Assert.Equal(4, inv.GetAllItems().Count);
