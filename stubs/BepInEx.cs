@@ -70,7 +70,6 @@ namespace BepInEx.Logging
         }
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
-        public void LogError(object data) => Log("Error", data);
     }
 
     public static class Logger
@@ -81,16 +80,10 @@ namespace BepInEx.Logging
 
 namespace BepInEx.Bootstrap
 {
-    public class PluginInfo
-    {
-        public BepInPlugin Metadata { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
-    }
-
     /// <summary>Loads every plugin found in Paths.PluginPath onto its own GameObject.</summary>
     public static class Chainloader
     {
-        public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
+        private static readonly Dictionary<string, BaseUnityPlugin> Loaded = new Dictionary<string, BaseUnityPlugin>();
         private static readonly ManualLogSource Log = BepInEx.Logging.Logger.CreateLogSource("BepInEx");
 
         public static void Start()
@@ -107,13 +100,13 @@ namespace BepInEx.Bootstrap
                 foreach (Type t in types.Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && !t.IsAbstract))
                 {
                     var meta = (BepInPlugin)t.GetCustomAttributes(typeof(BepInPlugin), false).FirstOrDefault();
-                    if (meta == null || PluginInfos.ContainsKey(meta.GUID)) continue;
+                    if (meta == null || Loaded.ContainsKey(meta.GUID)) continue;
                     Log.LogInfo($"Loading [{meta.Name} {meta.Version}]");
                     var go = new GameObject(meta.GUID);
-                    PluginInfos[meta.GUID] = new PluginInfo { Metadata = meta, Instance = (BaseUnityPlugin)go.AddComponent(t) };
+                    Loaded[meta.GUID] = (BaseUnityPlugin)go.AddComponent(t);
                 }
             }
-            Log.LogInfo($"{PluginInfos.Count} plugins loaded");
+            Log.LogInfo($"{Loaded.Count} plugins loaded");
         }
     }
 }
@@ -143,8 +136,6 @@ namespace BepInEx.Configuration
 
     public abstract class AcceptableValueBase
     {
-        public Type ValueType { get; }
-        protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
         public abstract object Clamp(object value);
         public abstract string ToDescriptionString();
     }
@@ -153,7 +144,7 @@ namespace BepInEx.Configuration
     {
         public T MinValue { get; }
         public T MaxValue { get; }
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T)) { MinValue = minValue; MaxValue = maxValue; }
+        public AcceptableValueRange(T minValue, T maxValue) { MinValue = minValue; MaxValue = maxValue; }
         public override object Clamp(object value)
         {
             var v = (T)value;
@@ -165,7 +156,7 @@ namespace BepInEx.Configuration
     public class AcceptableValueList<T> : AcceptableValueBase where T : IEquatable<T>
     {
         public T[] AcceptableValues { get; }
-        public AcceptableValueList(params T[] acceptableValues) : base(typeof(T)) { AcceptableValues = acceptableValues; }
+        public AcceptableValueList(params T[] acceptableValues) { AcceptableValues = acceptableValues; }
         public override object Clamp(object value) => AcceptableValues.Contains((T)value) ? value : AcceptableValues[0];
         public override string ToDescriptionString() => "# Acceptable values: " + string.Join(", ", AcceptableValues);
     }
@@ -257,7 +248,6 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
-        public event EventHandler<EventArgs> SettingChanged;
 
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata = null)
         {
@@ -299,19 +289,14 @@ namespace BepInEx.Configuration
             return entry;
         }
 
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
-            Bind(section, key, defaultValue, new ConfigDescription(description));
-
         public ConfigEntryBase this[ConfigDefinition key] => m_entries[key];
         public bool ContainsKey(ConfigDefinition key) => m_entries.ContainsKey(key);
         public ICollection<ConfigDefinition> Keys => m_entries.Keys.ToList();
-        public int Count => m_entries.Count;
         public IEnumerator<KeyValuePair<ConfigDefinition, ConfigEntryBase>> GetEnumerator() => m_entries.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         internal void OnSettingChanged(ConfigEntryBase entry)
         {
-            SettingChanged?.Invoke(this, EventArgs.Empty);
             if (SaveOnConfigSet) Save();
         }
 

@@ -553,7 +553,6 @@ public class Procreation : MonoBehaviour
 public class Growup : MonoBehaviour
 {
     public float m_growTime = 60f;
-    public GameObject m_grownPrefab;
     private void Start() { }
 }
 

@@ -350,7 +350,6 @@ public class SEMan
     }
     public bool RemoveStatusEffect(int nameHash, bool quiet = false) => m_statusEffects.RemoveAll(s => s.NameHash() == nameHash) > 0;
     public bool HaveStatusEffect(int nameHash) => m_statusEffects.Exists(s => s.NameHash() == nameHash);
-    public List<StatusEffect> GetStatusEffects() => m_statusEffects;
 }
 
 public class HitData

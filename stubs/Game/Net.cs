@@ -53,7 +53,6 @@ public class ZDO
     public void SetPosition(Vector3 pos) => m_position = pos;
     public Quaternion GetRotation() => m_rotation;
     public void SetRotation(Quaternion rot) => m_rotation = rot;
-    public long GetOwner() => m_owner;
     public void SetOwner(long uid) => m_owner = uid;
     public bool IsOwner() => m_owner == ZDOMan.GetSessionID();
 
@@ -144,14 +143,12 @@ public class ZPackage
     public byte[] GetArray() => m_stream.ToArray();
 
     public void Write(int v) => m_writer.Write(v);
-    public void Write(long v) => m_writer.Write(v);
     public void Write(float v) => m_writer.Write(v);
     public void Write(bool v) => m_writer.Write(v);
     public void Write(string v) => m_writer.Write(v ?? "");
     public void Write(Vector3 v) { m_writer.Write(v.x); m_writer.Write(v.y); m_writer.Write(v.z); }
     public void Write(Quaternion q) { m_writer.Write(q.x); m_writer.Write(q.y); m_writer.Write(q.z); m_writer.Write(q.w); }
     public int ReadInt() => m_reader.ReadInt32();
-    public long ReadLong() => m_reader.ReadInt64();
     public float ReadSingle() => m_reader.ReadSingle();
     public bool ReadBool() => m_reader.ReadBoolean();
     public string ReadString() => m_reader.ReadString();

@@ -116,7 +116,6 @@ public class Fermenter : MonoBehaviour
     public class ItemConversion
     {
         public ItemDrop m_from, m_to;
-        public int m_producedItems = 6;
     }
     public string m_name = "Fermenter";
     public float m_fermentationDuration = 2400f;
@@ -140,7 +139,6 @@ public class CookingStation : MonoBehaviour
     public class ItemConversion
     {
         public ItemDrop m_from, m_to;
-        public float m_cookTime = 10f;
     }
     public List<ItemConversion> m_conversion = new List<ItemConversion>();
     public bool m_useFuel;

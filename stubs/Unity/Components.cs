@@ -62,16 +62,14 @@ namespace UnityEngine
             m_pixels = new Color[width * height];
         }
         public void SetPixel(int x, int y, Color c) => m_pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => m_pixels[y * width + x];
         public void Apply() { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture;
         public Rect rect;
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / 100f, rect.height / 100f, 0f));
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { rect = rect };
     }
 
     public class Font : Object { }

@@ -22,7 +22,6 @@ namespace UnityEngine
         [SerializeField] private string m_name = "";
 
         public virtual string name { get => m_name; set => m_name = value; }
-        public int GetInstanceID() => m_id;
 
         private static bool Dead(Object o) => (object)o == null || o.m_destroyed;
         public static bool operator ==(Object a, Object b)
@@ -160,7 +159,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => m_gameObject.GetComponentInParent<T>(includeInactive);
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_gameObject.GetComponentsInParent<T>(includeInactive);
-        public bool CompareTag(string t) => tag == t;
     }
 
     public class Behaviour : Component
@@ -204,16 +202,12 @@ namespace UnityEngine
             if (!c.m_done) Host.s_coroutines.Add(c);
             return c;
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_done = true; }
-        public void StopAllCoroutines() { foreach (var c in Host.s_coroutines) if (c.m_owner == this) c.m_done = true; }
     }
 
     public static class Time
     {
         public static float time;
         public static float deltaTime = 0.02f;
-        public static float unscaledTime => time;
-        public static float realtimeSinceStartup => time;
         public static int frameCount;
     }
 
@@ -226,7 +220,6 @@ namespace UnityEngine
     public static class Application
     {
         public static string persistentDataPath = System.IO.Path.GetTempPath();
-        public static bool isBatchMode => true;
     }
 
     public static class Resources
@@ -258,14 +251,8 @@ namespace UnityEngine
             }
         }
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
-        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && int.TryParse(v, out int i) ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) =>
-            Values.TryGetValue(key, out var v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
         public static void SetString(string key, string value) { Values[key] = value; Save(); }
-        public static void SetInt(string key, int value) => SetString(key, value.ToString());
-        public static void SetFloat(string key, float value) => SetString(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         public static void Save() =>
             System.IO.File.WriteAllLines(FilePath, Values.Select(kv => Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value)));
     }
@@ -498,9 +485,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => System.Console.WriteLine(message);
-        public static void LogWarning(object message) => System.Console.WriteLine(message);
-        public static void LogError(object message) => System.Console.Error.WriteLine(message);
         public static void LogException(Exception e) => System.Console.Error.WriteLine(e);
     }
 }

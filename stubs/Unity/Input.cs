@@ -32,7 +32,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => s_held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_held.Contains(key) && !s_before.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !s_held.Contains(key) && s_before.Contains(key);
 
         /// <summary>Host: holds these keys from now on.</summary>
         public static void Hold(params KeyCode[] keys) { foreach (var k in keys) s_held.Add(k); }

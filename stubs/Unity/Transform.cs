@@ -20,7 +20,6 @@ namespace UnityEngine
         }
 
         public Transform parent { get => m_parent; set => SetParent(value, true); }
-        public Transform root => m_parent == null ? this : m_parent.root;
         public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
         public IEnumerator GetEnumerator() => new List<Transform>(m_children).GetEnumerator();
