@@ -50,7 +50,7 @@ namespace DranoTia
             List<Container> found = new List<Container>();
             // Unity's == reports destroyed objects as null, so this drops containers that no
             // longer exist.
-            All.RemoveAll(c => c == null);
+            Prune();
             Vector3 pos = player.transform.position;
             long id = player.GetPlayerID();
             Inventory own = player.GetInventory();

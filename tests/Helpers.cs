@@ -70,7 +70,7 @@ namespace DranoTia.Tests
             Menu.m_visible = false;
         }
 
-        /// <summary>A scene object with these components, woken once all are there.</summary>
+        /// <summary>A scene object with these components, still inactive: set fields, then SetActive(true) wakes them.</summary>
         internal static GameObject Make(string name, Vector3 pos, params Type[] components)
         {
             var go = new GameObject(name);
