@@ -483,10 +483,9 @@ internal static class CultivatorGrid
         foreach (var pos in Cells(player, origin, plant))
         {
             if (!CanPlant(piece, plant, pos)) continue;
-            // Each extra plant needs two full sets in the inventory, so the loop stops while one
-            // set is still left. Once it stops, it places nothing further, even on cells that come
-            // later.
-            if (!free && !HaveMaterial(player, piece, 2)) { shortOfMaterial = true; break; }
+            // The main plant's set is already taken, so each extra plant needs one full set in the
+            // inventory. Once it stops, it places nothing further, even on cells that come later.
+            if (!free && !HaveMaterial(player, piece, 1)) { shortOfMaterial = true; break; }
             // A random rotation uses 16 steps of 22.5°, covering the full circle.
             var placeRot = piece.m_randomInitBuildRotation ? Quaternion.Euler(0f, Random.Range(0, 16) * 22.5f, 0f) : rot;
             player.PlacePiece(piece, pos, placeRot, false, false);

@@ -9,7 +9,7 @@ namespace DranoTia
     // Items (05): Stapelgröße, Gewicht, keine Bewegungsstrafe, schwimmende Items.
     internal static class ItemTweaks
     {
-        private class Original { public int MaxStack; public float Weight; public float Movement; }
+        private class Original { public int MaxStack; public float Weight; public float Movement; public bool Floats; }
 
         /// <summary>
         /// The item's own values, taken the first time an item is seen, so every apply starts from
@@ -28,14 +28,16 @@ namespace DranoTia
             {
                 var sd = go ? go.GetComponent<ItemDrop>()?.m_itemData?.m_shared : null;
                 if (sd == null) continue;
-                var o = _orig.GetValue(sd, s => new Original { MaxStack = s.m_maxStackSize, Weight = s.m_weight, Movement = s.m_movementModifier });
+                var o = _orig.GetValue(sd, s => new Original { MaxStack = s.m_maxStackSize, Weight = s.m_weight, Movement = s.m_movementModifier, Floats = go.GetComponent<Floating>() != null });
                 // Only stackable items get a bigger stack: wood 50 × 20 = 1000.
                 sd.m_maxStackSize = on && o.MaxStack > 1 ? Mathf.Max(1, Mathf.RoundToInt(o.MaxStack * Cfg.StackMultiplier.Value)) : o.MaxStack;
                 sd.m_weight = on ? o.Weight * Cfg.WeightMultiplier.Value : o.Weight;
                 // Only a slowing modifier is removed; one that speeds up stays.
                 sd.m_movementModifier = Cfg.NoMovementPenalty.Value && o.Movement < 0f ? 0f : o.Movement;
-                if (Cfg.FloatingItems.Value && !noFloat.Contains(go.name) && go.GetComponent<Floating>() == null)
-                    go.AddComponent<Floating>();
+                // A Floating the plugin added is taken off again once it is no longer wanted.
+                var fl = go.GetComponent<Floating>();
+                if (Cfg.FloatingItems.Value && !noFloat.Contains(go.name)) { if (fl == null) go.AddComponent<Floating>(); }
+                else if (fl != null && !o.Floats) Object.DestroyImmediate(fl);
                 n++;
             }
             Plugin.LogInfo("Items angepasst: " + n);

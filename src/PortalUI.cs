@@ -304,7 +304,7 @@ namespace DranoTia
             _options.Add(null);
             _options.AddRange(entries);
 
-            var items = new List<string> { "(Keins)" };
+            var items = new List<string> { L.T("(Keins)", "(None)") };
             var own = _portal.transform.position;
             foreach (var e in entries)
             {

@@ -537,7 +537,7 @@ namespace DranoTia
             if (nv == null || !nv.IsValid()) return;
             var zdo = nv.GetZDO();
             // At or above m_maxHoney the hive produces nothing more, so "full" replaces the timer.
-            if (zdo.GetInt("level", 0) >= __instance.m_maxHoney) { __result += "\n<color=#9fe39f>Voll</color>"; return; }
+            if (zdo.GetInt("level", 0) >= __instance.m_maxHoney) { __result += "\n<color=#9fe39f>" + L.T("Voll", "Full") + "</color>"; return; }
             float prod = zdo.GetFloat("product", 0f);
             __result += "\n<color=#9fe39f>" + L.T("Nächster Honig in ", "Next honey in ") + Util.FormatTime(__instance.m_secPerUnit - prod) + "</color>";
         }

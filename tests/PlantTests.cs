@@ -157,24 +157,25 @@ namespace DranoTia.Tests
         [Fact]
         public void J07_GridPlantsTheOtherCellsWhileSeedsLast()
         {
-            var (player, piece) = Field(10);
+            var (player, piece) = Field(9);
             Assert.Equal(8, Count("GalrerenGridGhost"));
             Assert.Equal(9, Object.FindObjectsByType<LineRenderer>(FindObjectsSortMode.None).Length);
-            Assert.Contains("$item_carrotseeds: 10 / 9", GUI.Drawn);
+            Assert.Contains("$item_carrotseeds: 9 / 9", GUI.Drawn);
 
+            // One seed a plant: all nine are placed, with no shortage message.
             Assert.True(player.TryPlacePiece(piece));
             Assert.Equal(9, Placed().Length);
-            Assert.Equal(1, Seeds(player));
+            Assert.Equal(0, Seeds(player));
+            Assert.Null(LastMessage);
 
-            // With 5 seeds the main plant and 3 more are placed, and one seed is left.
+            // With 5 seeds the main plant and 4 more are placed, as the preview shows.
             foreach (var p in Placed()) Object.Destroy(p.gameObject);
-            player.GetInventory().RemoveItem("$item_carrotseeds", 1);
             player.GetInventory().AddItem(Item(ObjectDB.instance.GetItemPrefab("CarrotSeeds"), 5));
             Host.Step();
             Assert.Contains("$item_carrotseeds: 5 / 9  – not enough!", GUI.Drawn);
             Assert.True(player.TryPlacePiece(piece));
-            Assert.Equal(4, Placed().Length);
-            Assert.Equal(1, Seeds(player));
+            Assert.Equal(5, Placed().Length);
+            Assert.Equal(0, Seeds(player));
             Assert.Equal("Grid: not enough material for all plants", LastMessage);
         }
 

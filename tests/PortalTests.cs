@@ -47,7 +47,7 @@ namespace DranoTia.Tests
             Assert.True(Panel.activeSelf);
             Assert.True(Menu.IsVisible() && Menu.IsActive());
             Assert.Equal("Gate", Ui<InputField>().text);
-            Assert.Equal(new[] { "(Keins)", "Home" }, Options);
+            Assert.Equal(new[] { "(None)", "Home" }, Options);
 
             Ui<Dropdown>().value = 1;
             Ui<InputField>().text = "  Gate 2 ";
@@ -139,11 +139,11 @@ namespace DranoTia.Tests
             gate.Interact(_player, false, false);
             var ask = ZRoutedRpc.instance.m_outbox.Single();
             Assert.Equal(("DQoL_PortalRequest", 9L), (ask.m_methodName, ask.m_target));
-            Assert.Equal(new[] { "(Keins)", "Home  (100 m)", "Home  (300 m)", "(no name)" }, Options);
+            Assert.Equal(new[] { "(None)", "Home  (100 m)", "Home  (300 m)", "(no name)" }, Options);
             Ui<Dropdown>().value = 2;
 
             ZRoutedRpc.instance.Deliver(9, "DQoL_PortalList", ServerList());
-            Assert.Equal(new[] { "(Keins)", "Castle", "Home  (100 m)", "Home  (300 m)", "(no name)" }, Options);
+            Assert.Equal(new[] { "(None)", "Castle", "Home  (100 m)", "Home  (300 m)", "(no name)" }, Options);
             Assert.Equal("Home  (300 m)", Ui<Dropdown>().captionText.text);
 
             // The IMGUI window merges the same way; without an answer it says so after 3 s.

@@ -369,7 +369,7 @@ namespace DranoTia.Tests
             hiveZdo.Set("product", 200f);
             Assert.Contains("Next honey in 16m 40s", hive.GetHoverText());
             hiveZdo.Set("level", 4);
-            Assert.EndsWith("( 4 / 4 )\n<color=#9fe39f>Voll</color>", hive.GetHoverText());
+            Assert.EndsWith("( 4 / 4 )\n<color=#9fe39f>Full</color>", hive.GetHoverText());
 
             var wild = Animal(Vector3.zero, false).GetComponent<Tameable>();
             Assert.Contains("Feed it to start taming", wild.GetHoverText());

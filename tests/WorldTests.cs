@@ -62,6 +62,15 @@ namespace DranoTia.Tests
             Assert.Equal((1000, 1f), (S(wood).m_maxStackSize, S(wood).m_weight));
             Assert.Single(wood.GetComponents<Floating>());
 
+            // Put on the no-float list, wood stops floating; an item that floats on its own keeps its one Floating.
+            var log = ItemDropPrefab("FineWood", 50, 2f);
+            log.AddComponent<Floating>();
+            Make<ObjectDB>(Vector3.zero, db => db.m_items.AddRange(items.Append(log)));
+            Set(Cfg.NoFloatItems, "Wood,Iron,FineWood");
+            ItemTweaks.Apply(ObjectDB.instance);
+            Assert.Null(wood.GetComponent<Floating>());
+            Assert.Single(log.GetComponents<Floating>());
+
             // Off: back to the items' own values.
             Set(Cfg.ItemsEnabled, false);
             Set(Cfg.NoMovementPenalty, false);
