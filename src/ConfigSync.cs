@@ -74,7 +74,8 @@ internal static class ConfigSync
         if (ZNet.instance == null || ZNet.instance.IsServer() || !Cfg.SyncReceive.Value || File == null) return;
         if (ZRoutedRpc.instance == null || sender != ZRoutedRpc.instance.GetServerPeerID()) return;   // nur vom Server
         var file = File;
-        // While server values apply, nothing is written to disk; Restore switches saving back on.
+        // While server values apply, nothing is written to disk; Restore switches saving back on
+        // and writes the player's own values.
         file.SaveOnConfigSet = false;                                  // lokale Konfigurationsdatei bleibt unberührt
         if (_backup == null) _backup = new Dictionary<ConfigEntryBase, string>();
         int n = pkg.ReadInt(), applied = 0;
@@ -108,6 +109,7 @@ internal static class ConfigSync
         // Clearing the backup ends Synced, so the next server's values are backed up fresh.
         _backup = null;
         file.SaveOnConfigSet = true;
+        file.Save();
     }
 
     /// <summary>Übernommene Werte in die Live-Systeme zurückschreiben.</summary>

@@ -207,7 +207,8 @@ namespace DranoTia
         /// Moves the extra rows when the base height changes. Items at or below the old base are
         /// slot items and move by newBase - oldBase, e.g. old 4, new 5 puts rows 4..6 at 5..7.
         /// Items between the new and old base only exist when shrinking; they are normal items that
-        /// would now sit in the extra rows.
+        /// would now sit in the extra rows. Those that find no free normal slot are left below the
+        /// new grid, where DropInvalidItems drops them as it drops anything that no longer fits.
         /// </summary>
         private static void ShiftRows(Inventory inv, int oldBase, int newBase)
         {
@@ -223,7 +224,7 @@ namespace DranoTia
                 it.m_gridPos = new Vector2i(it.m_gridPos.x, it.m_gridPos.y - oldBase + newBase);
             // Items zwischen neuer und alter Grundhöhe ins normale Inventar
             foreach (ItemDrop.ItemData it in overflow)
-                it.m_gridPos = new Vector2i(-1, -1);
+                it.m_gridPos = new Vector2i(it.m_gridPos.x, newBase + ExtraRows);
             foreach (ItemDrop.ItemData it in overflow)
             {
                 Vector2i free = FindFreeNormal(inv);

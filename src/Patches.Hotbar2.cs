@@ -101,6 +101,7 @@ namespace DranoTia
                     slot.Equipped.SetActive(false);
                     slot.Queued.SetActive(false);
                     slot.Amount.gameObject.SetActive(false);
+                    slot.StackText = -1;
                     continue;
                 }
                 slot.Icon.gameObject.SetActive(true);

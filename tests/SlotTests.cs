@@ -172,6 +172,16 @@ namespace DranoTia.Tests
             Assert.Equal((0, 4), At(helmet));
             Assert.Equal((4, 4), At(food));
             Assert.Equal((0, 0), At(stone));
+
+            // With every normal cell taken, a normal item in the lost row falls to the ground as the game drops what no longer fits.
+            p.SetInventorySize(5);
+            for (int y = 0; y < 5; y++)
+                for (int x = 0; x < 8; x++)
+                    if (inv.GetItemAt(x, y) == null) Give(p, "Wood", Type.Material, x, y);
+            var last = inv.GetItemAt(7, 4);
+            p.SetInventorySize(4);
+            Assert.DoesNotContain(last, inv.GetAllItems());
+            Assert.Contains(Object.FindObjectsByType<ItemDrop>(FindObjectsSortMode.None), d => d.m_itemData.m_shared == last.m_shared);
         }
 
         [Fact]

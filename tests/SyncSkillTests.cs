@@ -79,11 +79,16 @@ namespace DranoTia.Tests
             Assert.Equal(600f, player.m_maxCarryWeight);
             Assert.Equal("All in One QoL: settings received from the server", LastMessage);
             Assert.Equal(onDisk, File.ReadAllText(ConfigPath));
+            // A local setting changed while synced is written once the player leaves, without the server's values.
+            Set(Cfg.ClockEnabled, !Cfg.ClockEnabled.Value);
 
             Leave();
             Assert.Equal(20f, Cfg.DayMinutes.Value);
             Assert.Equal(300f, Cfg.CarryWeight.Value);
             Assert.False(ConfigSync.Synced);
+            var disk = new ConfigFile(ConfigPath, false);
+            Assert.Equal(Cfg.ClockEnabled.Value, disk.Bind(Cfg.ClockEnabled.Definition.Section, Cfg.ClockEnabled.Definition.Key, true).Value);
+            Assert.Equal(20f, disk.Bind(Cfg.DayMinutes.Definition.Section, Cfg.DayMinutes.Definition.Key, 0f).Value);
         }
 
         [Fact]
