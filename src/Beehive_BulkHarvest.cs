@@ -20,7 +20,7 @@ internal static class Beehive_BulkHarvest
         // nur die direkte Interaktion (fokussierter Stock), nicht unsere eigenen Folge-Aufrufe
         Humanoid user = __args.Length > 0 ? __args[0] as Humanoid : null;
         // Only a plain press starts the bulk harvest; hold-repeat calls are ignored.
-        bool hold = __args.Length > 1 && __args[1] is bool && (bool)__args[1];
+        bool hold = __args.Length > 1 && __args[1] is bool held && held;
         if (hold || user == null || user != Player.m_localPlayer)
             return;
 

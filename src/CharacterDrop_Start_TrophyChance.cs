@@ -1,4 +1,4 @@
-// Trophäen-Chance beim Ableben (#11)
+// Trophäen-Chance beim Ableben
 using System;
 using System.Globalization;
 using BepInEx.Configuration;

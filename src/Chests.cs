@@ -53,7 +53,7 @@ internal static class ChestFeatures
             return;
         ZDO z = nv.GetZDO();
         // Changing the side is refused while the chest has neither a label nor a picture.
-        if (z.GetString(TagKey, "").Length == 0 && z.GetString("aioqol_icon", "").Length == 0)
+        if (z.GetString(TagKey, "").Length == 0 && z.GetString(ChestSign.IconKey, "").Length == 0)
         {
             player.Message(MessageHud.MessageType.Center,
                 L.T("Erst beschriften (", "First add a label (") + Cfg.ChestTagKey.Value + L.T(") oder ein Bild setzen (", ") or set a picture (") + Cfg.ChestIconKey.Value + ")");
@@ -64,8 +64,8 @@ internal static class ChestFeatures
             nv.ClaimOwnership();
         // Wraps the next side into 0..3 even if the stored value is out of range. For example, a
         // stored 3 gives 4 % 4 = 0, and a stored -2 gives (-1 % 4 + 4) % 4 = 3.
-        int side = ((z.GetInt("aioqol_side", 0) + 1) % 4 + 4) % 4;
-        z.Set("aioqol_side", side);
+        int side = ((z.GetInt(ChestSign.SideKey, 0) + 1) % 4 + 4) % 4;
+        z.Set(ChestSign.SideKey, side);
         player.Message(MessageHud.MessageType.Center,
             $"{L.T("Schild: ", "Sign: ")}{ChestSign.SideNames[side]}");
     }
@@ -99,14 +99,14 @@ internal static class ChestFeatures
         ZDO z = nv.GetZDO();
         string name = Localization.instance != null ? Localization.instance.Localize(item.m_shared.m_name) : item.m_shared.m_name;
         // Choosing the picture the chest already shows clears it, so the key toggles.
-        if (z.GetString("aioqol_icon", "") == prefab)
+        if (z.GetString(ChestSign.IconKey, "") == prefab)
         {
-            z.Set("aioqol_icon", "");
+            z.Set(ChestSign.IconKey, "");
             player.Message(MessageHud.MessageType.Center, L.T("Bild entfernt", "Picture removed"));
         }
         else
         {
-            z.Set("aioqol_icon", prefab);
+            z.Set(ChestSign.IconKey, prefab);
             player.Message(MessageHud.MessageType.Center, L.T("Bild auf der Kiste: ", "Picture on the chest: ") + name);
         }
     }

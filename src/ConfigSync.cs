@@ -11,7 +11,6 @@ internal static class ConfigSync
 {
     private const string RpcRequest = "DQoL_CfgRequest";
     private const string RpcData = "DQoL_CfgData";
-    private const string SyncSection = "21 - Server-Sync";
 
     // Client: gesicherte lokale Werte, solange die Werte des Servers gelten.
     private static Dictionary<ConfigEntryBase, string> _backup;
@@ -31,9 +30,9 @@ internal static class ConfigSync
         if (e == null) return false;
         if (e.SettingType == typeof(KeyboardShortcut) || e.SettingType == typeof(KeyCode)) return false;
         string sec = e.Definition.Section, key = e.Definition.Key;
-        return sec != SyncSection && !key.StartsWith("Uhr") && !key.StartsWith("Anzeige") && !key.StartsWith("Raster")
-            && sec != "19 - Extra-Slots" && sec != "20 - Radar" && sec != "22 - Inventar-Hilfen"
-            && sec != "00 - Sprache / Language" && sec != "26 - Steam-Erfolge" && sec != "27 - Schnellzugriff Server";
+        return sec != Cfg.SyncSection && !key.StartsWith("Uhr") && !key.StartsWith("Anzeige") && !key.StartsWith("Raster")
+            && sec != Cfg.ExtraSlotsSection && sec != Cfg.RadarSection && sec != Cfg.HelpersSection
+            && sec != Cfg.LanguageSection && sec != Cfg.AchievementSection && sec != Cfg.QuickSection;
     }
 
     /// <summary>Beim Spieldstart: Empfangs-RPCs registrieren.</summary>
@@ -54,11 +53,11 @@ internal static class ConfigSync
     }
 
     /// <summary>Server: antwortet mit seinen QoL-Einstellungen.</summary>
-    private static void OnRequest(long sender, ZPackage a)
+    private static void OnRequest(long sender, ZPackage request)
     {
         if (ZNet.instance == null || !ZNet.instance.IsServer() || !Cfg.SyncSend.Value || File == null) return;
         // Liste erst materialisieren
-        var kv = new System.Collections.Generic.List<KeyValuePair<ConfigDefinition, ConfigEntryBase>>(
+        var kv = new List<KeyValuePair<ConfigDefinition, ConfigEntryBase>>(
             File.Where(k => Syncable(k.Value)));
         var pkg = new ZPackage();
         pkg.Write(kv.Count);

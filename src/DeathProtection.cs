@@ -4,7 +4,7 @@ using System.Reflection;
 using HarmonyLib;
 using UnityEngine;
 
-// Tod-Schutz (#17):
+// Tod-Schutz:
 //   - Skill-Verlust beim Tod skalieren
 //   - Schnellleiste und Zusatzplätze behalten
 //   - auf Wunsch das ganze Inventar behalten (kein Grabstein)

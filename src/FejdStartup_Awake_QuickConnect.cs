@@ -98,10 +98,10 @@ namespace DranoTia
             // request with the stored password.
             ZNet_ClientHandshake_QuickPassword.Pending = true;
 
-            var m = Util.Call(fs, "ProceedJoinRequest", new object[] { join });
+            var result = Util.Call(fs, "ProceedJoinRequest", new object[] { join });
             // A null result can also mean a void method ran, so the direct join is used only when
             // ProceedJoinRequest does not exist.
-            if (m == null && AccessTools.Method(typeof(FejdStartup), "ProceedJoinRequest") == null)
+            if (result == null && AccessTools.Method(typeof(FejdStartup), "ProceedJoinRequest") == null)
             {
                 // No proceed step in this version: connect directly.
                 fs.SetServerToJoin(join);

@@ -309,7 +309,7 @@ namespace DranoTia {
 
 
         // Vergleichszeile für Waffen/Rüstung/Schild gegen die aktuell getragene
-        // Entsprechung; null wenn nichts anzuzeigen ist (#4)
+        // Entsprechung; null wenn nichts anzuzeigen ist
         internal static string Compare(ItemDrop.ItemData item, int quality, float worldLevel)
         {
             var p = Player.m_localPlayer;
@@ -475,7 +475,7 @@ namespace DranoTia {
         }
     }
 
-    // Tooltip: Vergleichszeile (#4) und Favoriten-Hinweis anhängen
+    // Tooltip: Vergleichszeile und Favoriten-Hinweis anhängen
     [HarmonyPatch(typeof(ItemDrop.ItemData), "GetTooltip", new Type[] { typeof(ItemDrop.ItemData), typeof(int), typeof(bool), typeof(float), typeof(int), typeof(bool) })]
     internal static class ItemData_GetTooltip_Compare
     {

@@ -99,7 +99,7 @@ namespace DranoTia
             var wanted = Cfg.BushItems.Value.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
 
-            // Object die der Kultivator schon kann (Pflanzstelle fuer dasselbe Item Object)
+            // Items, die der Kultivator schon kann (Pflanzstelle fuer dasselbe Item)
             var already = new HashSet<string>();
             foreach (var p in table.m_pieces)
             {
@@ -119,7 +119,7 @@ namespace DranoTia
                 wanted.Remove(w);
             }
 
-            // Object nach Item-Namen finden (kuerzester Name gewinnt)
+            // Prefabs nach Item-Namen finden (kuerzester Name gewinnt)
             var found = new Dictionary<string, GameObject>();
             foreach (var g in scene.m_prefabs)
             {
@@ -161,7 +161,7 @@ namespace DranoTia
 
                 // 240 Min. Nachwachszeit, damit gepflanzte Pilze und
                 // Büsche nicht sofort nachwachsen. Nur setzen wenn noch nicht gesetzt.
-                if (pick.m_respawnTimeMinutes <= 0f) pick.m_respawnTimeMinutes = 240f;
+                if (pick.m_respawnTimeMinutes <= 0f) pick.m_respawnTimeMinutes = BushRegrow.RespawnMinutes;
 
                 // The Contains checks keep a second registration for a new scene from adding the
                 // same piece twice.
@@ -244,7 +244,7 @@ namespace DranoTia
             {
                 _listFor = raw;
                 _items.Clear();
-                foreach (string t in raw.Split(new[] { ',', ';' }, System.StringSplitOptions.RemoveEmptyEntries))
+                foreach (string t in raw.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
                     if (t.Trim().Length > 0) _items.Add(t.Trim());
             }
             return _items.Contains(p.m_itemPrefab.name);
@@ -300,17 +300,17 @@ namespace DranoTia
 
         internal static string Remaining(Pickable p)
         {
-            var z = Util.GetField(p, "m_nview") as ZNetView;
-            if (z == null || !z.IsValid() || ZNet.instance == null) return null;
-            long t = z.GetZDO().GetLong(ZDOVars.s_pickedTime, 0L);
+            var nview = Util.GetField(p, "m_nview") as ZNetView;
+            if (nview == null || !nview.IsValid() || ZNet.instance == null) return null;
+            long t = nview.GetZDO().GetLong(ZDOVars.s_pickedTime, 0L);
             // Picked time is read as ticks. A value of 1 or less gives no timer.
             if (t <= 1L) return null;
             // Example: with 240 minutes regrow time, picked 100.5 minutes ago, 139.5 minutes are
             // left, giving 2 hours and a ceiling of 19.5, so "2 h 20 min".
-            double left = p.m_respawnTimeMinutes - (ZNet.instance.GetTime() - new System.DateTime(t)).TotalMinutes;
+            double left = p.m_respawnTimeMinutes - (ZNet.instance.GetTime() - new DateTime(t)).TotalMinutes;
             if (left < 0) left = 0;
             int h = (int)(left / 60.0);
-            int m = (int)System.Math.Ceiling(left % 60.0);
+            int m = (int)Math.Ceiling(left % 60.0);
             // Rounding up can give 60, as with 59.5 minutes left, so this carries it over to "1 h
             // 0 min". Zero left shows as "0 min".
             if (m == 60) { h++; m = 0; }

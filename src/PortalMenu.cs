@@ -107,8 +107,7 @@ namespace DranoTia
                 Toggle(Dropdown.Target);
             if (_open == Dropdown.Target)
             {
-                bool none;
-                var pick = DrawList(entries, L.T("Normal (Portal mit gleichem Namen)", "Normal (portal with the same name)"), out none);
+                var pick = DrawList(entries, L.T("Normal (Portal mit gleichem Namen)", "Normal (portal with the same name)"), out bool none);
                 if (none) { _target = null; _open = Dropdown.None; }
                 else if (pick != null) { _target = pick; _open = Dropdown.None; }
             }
@@ -173,19 +172,16 @@ namespace DranoTia
 
         private static void Save()
         {
-            TeleportWorld w = _portal;
-            Player sp = Player.m_localPlayer;
+            string newName = (_name ?? "").Trim();
+            if (newName != (_portal.GetText() ?? ""))
+                _portal.SetText(newName);
 
-            string n = (_name ?? "").Trim();
-            if (n != (w.GetText() ?? ""))
-                w.SetText(n);
-
-            PortalSystem.SetTarget(w, _target);
+            PortalSystem.SetTarget(_portal, _target);
 
             if (_isDefault != _wasDefault)
-                PortalSystem.SendSetDefault(_isDefault ? w.transform.position : Vector3.zero);
+                PortalSystem.SendSetDefault(_isDefault ? _portal.transform.position : Vector3.zero);
 
-            sp?.Message(MessageHud.MessageType.Center, L.T("Portal gespeichert", "Portal saved"));
+            Player.m_localPlayer?.Message(MessageHud.MessageType.Center, L.T("Portal gespeichert", "Portal saved"));
             Close();
         }
     }

@@ -86,7 +86,7 @@ namespace DranoTia
             ZRoutedRpc.instance.InvokeRoutedRPC(0L, RpcSetDefault, pkg);
         }
 
-        private static void OnRequest(long sender, ZPackage a)
+        private static void OnRequest(long sender, ZPackage request)
         {
             if (ZNet.instance == null || !ZNet.instance.IsServer()) return;
             var list = ScanLocal();
@@ -138,8 +138,8 @@ namespace DranoTia
 
         internal static ZDO GetZdo(TeleportWorld portal)
         {
-            var zdo = portal ? portal.GetComponent<ZNetView>() : null;
-            return (zdo != null && zdo.IsValid()) ? zdo.GetZDO() : null;
+            var nview = portal ? portal.GetComponent<ZNetView>() : null;
+            return (nview != null && nview.IsValid()) ? nview.GetZDO() : null;
         }
 
         internal static bool IsDefault(TeleportWorld portal)

@@ -56,7 +56,7 @@ namespace DranoTia
             _next = Time.time + 0.5f + UnityEngine.Random.value * 0.2f;
             if (_nv == null || !_nv.IsValid()) return;
             var zdo = _nv.GetZDO();
-            var tag = zdo.GetString("aioqol_tag", "");
+            var tag = zdo.GetString(ChestFeatures.TagKey, "");
             var icon = zdo.GetString(IconKey, "");
             // C# % keeps the sign of the left operand, so the extra +4 and second %4 map any
             // stored int into 0..3. For example, -1 becomes 3 (left) and 5 becomes 1 (right).
@@ -194,7 +194,7 @@ namespace DranoTia
                     foreach (var r in lods[i].renderers)
                         if (r != null) hiddenLod.Add(r);
             }
-            bool first = false;
+            bool hasPoint = false;
             Bounds b = new Bounds(Vector3.zero, Vector3.zero);
             foreach (var mf in GetComponentsInChildren<MeshFilter>(true))
             {
@@ -205,10 +205,10 @@ namespace DranoTia
                 if (open != null && t.IsChildOf(open)) continue;
                 // Meshes under the closed model count even while inactive, so a chest that is open
                 // at build time still measures as closed.
-                bool opened = closed != null && t.IsChildOf(closed);
+                bool underClosed = closed != null && t.IsChildOf(closed);
                 var mr = mf.GetComponent<MeshRenderer>();
                 if (mr == null || hiddenLod.Contains(mr)) continue;
-                if (!opened && !(mf.gameObject.activeInHierarchy && mr.enabled)) continue;
+                if (!underClosed && !(mf.gameObject.activeInHierarchy && mr.enabled)) continue;
                 var mb = mf.sharedMesh.bounds;
                 // All 8 corners are transformed because a rotated or scaled child mesh can reach
                 // outside its own transformed center box.
@@ -217,13 +217,13 @@ namespace DranoTia
                     var corner = mb.center + Vector3.Scale(mb.extents,
                         new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
                     var p = transform.InverseTransformPoint(mf.transform.TransformPoint(corner));
-                    if (!first) { b = new Bounds(p, Vector3.zero); first = true; }
+                    if (!hasPoint) { b = new Bounds(p, Vector3.zero); hasPoint = true; }
                     else b.Encapsulate(p);
                 }
             }
             // With no usable mesh, this falls back to a 1 m cube resting on the origin, with its
             // center 0.5 up.
-            if (!first) return new Bounds(new Vector3(0f, 0.5f, 0f), Vector3.one);
+            if (!hasPoint) return new Bounds(new Vector3(0f, 0.5f, 0f), Vector3.one);
             return b;
         }
 
@@ -419,10 +419,10 @@ namespace DranoTia
         static void Postfix(Plant __instance, ref string __result)
         {
             if (!Cfg.HoverTimers.Value || !Cfg.TimerPlants.Value) return;
-            var t1 = Util.Call(__instance, "TimeSincePlanted");
-            var t2 = Util.Call(__instance, "GetGrowTime");
+            var sinceRes = Util.Call(__instance, "TimeSincePlanted");
+            var growRes = Util.Call(__instance, "GetGrowTime");
             // A timer appears only when the calls return exactly double and float.
-            if (t1 is double since && t2 is float grow)
+            if (sinceRes is double since && growRes is float grow)
             {
                 double left = grow - since;
                 if (left > 0) __result += "\n<color=#9fe39f>" + L.T("Fertig in ", "Ready in ") + Util.FormatTime(left) + "</color>";
@@ -437,9 +437,9 @@ namespace DranoTia
         static void Postfix(Fermenter __instance, ref string __result)
         {
             if (!Cfg.HoverTimers.Value || !Cfg.TimerFermenter.Value) return;
-            var t1 = Util.Call(__instance, "GetFermentationTime");
+            var fermentRes = Util.Call(__instance, "GetFermentationTime");
             // The time is positive only while something is fermenting.
-            if (t1 is double fermenting && fermenting > 0)
+            if (fermentRes is double fermenting && fermenting > 0)
             {
                 double left = __instance.m_fermentationDuration - fermenting;
                 if (left > 0) __result += "\n<color=#9fe39f>" + L.T("Fertig in ", "Ready in ") + Util.FormatTime(left) + "</color>";
@@ -465,7 +465,7 @@ namespace DranoTia
                 // Zähm-Verlauf anzeigen; hungrig = kein Fortschritt, aber Hinweis zum Füttern
                 float left = zdo.GetFloat("TameTimeLeft", __instance.m_tamingTime);
                 object hungerRes = Util.Call(__instance, "IsHungry");
-                bool hungry = (hungerRes is bool) && (bool)hungerRes;
+                bool hungry = hungerRes is bool h && h;
                 if (left >= __instance.m_tamingTime && hungry) add += "\n" + Col + L.T("Füttern, um das Zähmen zu starten", "Feed it to start taming") + "</color>";
                 else add += "\n" + Col + L.T("Gezähmt in ", "Tamed in ") + Util.FormatTime(left) + "</color>" + (hungry ? " <color=orange>" + L.T("(hungrig - füttern!)", "(hungry - feed it!)") + "</color>" : "");
             }
@@ -506,7 +506,7 @@ namespace DranoTia
             if (grow == null || ai == null) return "";
             // Clamped so a grown animal shows zero instead of a negative time.
             double left = grow.m_growTime - ai.GetTimeSinceSpawned().TotalSeconds;
-            return "\n<color=#9fe39f>" + L.T("Erwachsen in ", "Grown up in ") + Util.FormatTime(Math.Max(0, left)) + "</color>";
+            return "\n" + Col + L.T("Erwachsen in ", "Grown up in ") + Util.FormatTime(Math.Max(0, left)) + "</color>";
         }
     }
 
@@ -562,7 +562,7 @@ namespace DranoTia
             _busy = true;
             try
             {
-                string a = Util.PrefabName(__instance.gameObject);
+                string prefabName = Util.PrefabName(__instance.gameObject);
                 int count = 0;
                 // The original pickable is excluded, and several colliders of one pickable are
                 // handled once.
@@ -572,7 +572,7 @@ namespace DranoTia
                     if (count >= Cfg.HarvestMax.Value) break;
                     var p = col ? col.GetComponentInParent<Pickable>() : null;
                     if (p == null || !done.Add(p)) continue;
-                    if (Cfg.HarvestSameType.Value && Util.PrefabName(p.gameObject) != a) continue;
+                    if (Cfg.HarvestSameType.Value && Util.PrefabName(p.gameObject) != prefabName) continue;
                     // Collect is set before each pick and cleared in finally, even if a pick
                     // throws.
                     Plugin.Collect = p; // unsere eigene Einsammel-Aktion (nur Samen / Knospen behalten)
