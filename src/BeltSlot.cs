@@ -14,20 +14,20 @@ internal static class BeltSlot {
 
     // The belt sitting in the belt cell.
     internal static ItemDrop.ItemData BeltInSlot(Player p) {
-        var inv = ((Humanoid)p).GetInventory();
+        var inv = p.GetInventory();
         int baseH = ExtraSlots.BaseHeight(inv);
         // A negative height means no belt cell can be located, so there is no belt to report.
         if (baseH < 0) return null;
-        var item = inv.GetItemAt(1, baseH + 1);
+        var item = inv.GetItemAt(ExtraSlots.BeltX, baseH + 1);
         return (item != null && ExtraSlots.IsBelt(item)) ? item : null;
     }
 
     // Put a belt into its home cell, swapping out whatever sat there.
     internal static bool MoveIntoSlot(Player p, ItemDrop.ItemData belt) {
-        var inv = ((Humanoid)p).GetInventory();
+        var inv = p.GetInventory();
         int baseH = ExtraSlots.BaseHeight(inv);
         if (baseH < 0 || !inv.ContainsItem(belt)) return false;
-        var dest = new Vector2i(1, baseH + 1);
+        var dest = new Vector2i(ExtraSlots.BeltX, baseH + 1);
         var other = inv.GetItemAt(dest.x, dest.y);
         // Swap: the displaced item takes the belt's old position, so nothing shares a cell.
         if (other != null && other != belt) other.m_gridPos = belt.m_gridPos;
@@ -44,18 +44,18 @@ internal static class BeltSlot {
         var p = Player.m_localPlayer;
         // Without a local player the tracked effect is only forgotten, not removed.
         if (p == null) { _active = null; return; }
-        var sem = ((Character)p).GetSEMan();
+        var sem = p.GetSEMan();
 
         ItemDrop.ItemData belt = ExtraSlots.BeltOn ? BeltInSlot(p) : null;
         if (ExtraSlots.BeltOn) {
             // Safety net: a belt that got into the utility slot is forced
             // back into its cell. The utility field is read by name.
-            var abUtil = Util.GetField(p, "m_utilityItem") as ItemDrop.ItemData;
-            if (abUtil != null && ExtraSlots.IsBelt(abUtil)) {
-                ((Humanoid)p).UnequipItem(abUtil, false);
-                MoveIntoSlot(p, abUtil);
+            var utilItem = Util.GetField(p, "m_utilityItem") as ItemDrop.ItemData;
+            if (utilItem != null && ExtraSlots.IsBelt(utilItem)) {
+                p.UnequipItem(utilItem, false);
+                MoveIntoSlot(p, utilItem);
                 // Counts as the slotted belt this tick, so its bonus applies at once.
-                belt = abUtil;
+                belt = utilItem;
             }
         }
 

@@ -112,7 +112,7 @@ namespace DranoTia
             if (dy == 1 && x == BeltX) return Kind.Belt;              // Kraftgürtel
             if (dy == 1 && x == ShieldX) return Kind.Shield;          // Schild
             if (dy == 1 && x == KeyX) return Kind.Key;                // Schlüssel
-            if (dy == 2 && x < QuickCount) return Kind.Quick;         // Hotbar 2
+            if (dy == QuickRow && x < QuickCount) return Kind.Quick;  // Hotbar 2
             return Kind.None;
         }
 
@@ -163,17 +163,15 @@ namespace DranoTia
         {
             x = -1;
             dy = 0;
-            int a = ArmorSlot(item);
-            if (a >= 0 && ArmorOn) { x = a; return true; }
+            int armorX = ArmorSlot(item);
+            if (armorX >= 0 && ArmorOn) { x = armorX; return true; }
             string t = TypeOf(item);
             // Returns before the utility check, so with the belt slot on a belt is never pulled
             // into the utility slot.
             if (BeltOn && IsBelt(item)) return false; // Kraftgürtel wird nicht verschoben
-            // These x/dy values must stay equal to UtilityX, TrinketX and ShieldX, because KindAt
-            // and Layout read the slots from those constants.
-            if (t == "Utility" && UtilOn) { x = 7; return true; }
-            if (t == "Trinket" && UtilOn) { x = 0; dy = 1; return true; }
-            if (t == "Shield" && ShieldOn) { x = 2; dy = 1; return true; }
+            if (t == "Utility" && UtilOn) { x = UtilityX; return true; }
+            if (t == "Trinket" && UtilOn) { x = TrinketX; dy = 1; return true; }
+            if (t == "Shield" && ShieldOn) { x = ShieldX; dy = 1; return true; }
             return false;
         }
 
@@ -244,13 +242,11 @@ namespace DranoTia
         internal static void SetLayoutBase(Player p, Inventory inv)
         {
             if (inv == null || !Extended.TryGetValue(inv, out Info info)) return;
-            int baseH;
-            string v;
             // Uses the stored base from the save, or else the vanilla row count, then clamps it to
             // 1..9.
-            baseH = p.m_customData.TryGetValue(BaseKey, out v) && int.TryParse(v, out int parsed)
+            int baseH = p.m_customData.TryGetValue(BaseKey, out string v) && int.TryParse(v, out int parsed)
                 ? parsed : InventorySize.VanillaRows(p);
-            baseH = Mathf.Clamp(baseH, 1, 9);
+            baseH = Mathf.Clamp(baseH, 1, InventorySize.MaxRows);
             info.BaseHeight = baseH;
             Util.SetField(inv, "m_height", baseH + ExtraRows);
         }
@@ -529,10 +525,10 @@ namespace DranoTia
             Inventory inv = p.GetInventory();
             int b = BaseHeight(inv);
             if (b < 0) return;
-            ItemDrop.ItemData item2 = inv.GetItemAt(ShieldX, b + 1);
+            ItemDrop.ItemData shield = inv.GetItemAt(ShieldX, b + 1);
             // Takes only an unequipped shield, and only while the left hand is free.
-            if (item2 == null || item2.m_equipped || TypeOf(item2) != "Shield") return;
-            p.EquipItem(item2);
+            if (shield == null || shield.m_equipped || TypeOf(shield) != "Shield") return;
+            p.EquipItem(shield);
         }
 
         // Gegenstück: Einhandwaffe abgelegt, Schild aus dem Schild-Slot ebenfalls ablegen
@@ -635,9 +631,9 @@ namespace DranoTia
             Vector3 scale = panel.lossyScale;
             // The holder's local scale is the panel's world scale divided by the parent's, so
             // slots scale with the panel. A zero parent scale falls back to 1.
-            Vector3 parentScale = ((Transform)holder).parent.lossyScale;
-            ((Transform)holder).localScale = new Vector3(parentScale.x != 0 ? scale.x / parentScale.x : 1f,
-                                                          parentScale.y != 0 ? scale.y / parentScale.y : 1f, 1f);
+            Vector3 parentScale = holder.parent.lossyScale;
+            holder.localScale = new Vector3(parentScale.x != 0 ? scale.x / parentScale.x : 1f,
+                                             parentScale.y != 0 ? scale.y / parentScale.y : 1f, 1f);
             // GetWorldCorners index 2 is the panel's top-right corner. Offsets are scaled like the
             // panel; Y is negated, so a positive offset moves the block down.
             holder.position = corners[2]
@@ -768,7 +764,7 @@ namespace DranoTia
                 if (go == null) continue;
                 int x = pos.x;
                 Kind kind = KindAt(x, pos.y - b);
-                bool key = kind == Kind.Food || kind == Kind.Quick;
+                bool hotkeyLabel = kind == Kind.Food || kind == Kind.Quick;
                 if (kind == Kind.None || !KindOn(kind)) { if (go.activeSelf) go.SetActive(false); continue; }
                 if (!go.activeSelf) go.SetActive(true);
 
@@ -827,7 +823,7 @@ namespace DranoTia
                     lt = lg.transform;
                     var lrt = lg.transform as RectTransform;
                     var tc = lg.GetComponent<TMP_Text>();
-                    if (key) // Taste oben links
+                    if (hotkeyLabel) // Taste oben links
                     {
                         lrt.anchorMin = new Vector2(0, 1); lrt.anchorMax = new Vector2(0, 1);
                         lrt.pivot = new Vector2(0, 1);
@@ -860,7 +856,7 @@ namespace DranoTia
                 lt.SetAsLastSibling();
                 bool show = Cfg.ExtraSlotsLabels.Value;
                 if (kind == Kind.Quick) { if (lc != null) lc.text = Hotbar2.KeyName() + "+" + (x + 1); }
-                else if (key) { var kk = x == 4 ? Cfg.FoodKey1.Value : x == 5 ? Cfg.FoodKey2.Value : Cfg.FoodKey3.Value; if (lc != null) lc.text = Pretty(kk); }
+                else if (hotkeyLabel) { var shortcut = x == FoodStart ? Cfg.FoodKey1.Value : x == FoodStart + 1 ? Cfg.FoodKey2.Value : Cfg.FoodKey3.Value; if (lc != null) lc.text = Pretty(shortcut); }
                 else
                 {
                     string name = kind == Kind.Utility ? L.T("Rute /\nIrrlicht", "Wishbone /\nWisp")

@@ -12,15 +12,15 @@ internal static class Humanoid_EquipItem_Belt {
         // Only the local player's belt is redirected; other characters equip normally.
         if (p != Player.m_localPlayer) return true;
         if (__args[0] is not ItemDrop.ItemData item || !ExtraSlots.IsBelt(item)) return true;
-        if (ExtraSlots.BaseHeight(((Humanoid)p).GetInventory()) < 0) return true;
+        if (ExtraSlots.BaseHeight(p.GetInventory()) < 0) return true;
 
         // A belt already in its cell is moved out to a free normal cell.
         if (BeltSlot.BeltInSlot(p) == item) {
-            var spot = ExtraSlots.FindFreeNormal(((Humanoid)p).GetInventory(), true);
+            var spot = ExtraSlots.FindFreeNormal(p.GetInventory(), true);
             // With no free cell the belt stays in its cell, yet the equip still counts as handled.
             if (spot.x >= 0) {
                 item.m_gridPos = spot;
-                Util.Call(((Humanoid)p).GetInventory(), "Changed");
+                Util.Call(p.GetInventory(), "Changed");
             }
         } else {
             BeltSlot.MoveIntoSlot(p, item);

@@ -57,9 +57,9 @@ namespace DranoTia {
             if (!Cfg.FavoritesEnabled.Value || !InventoryGui.IsVisible()) return;
             if (!Input.GetKeyDown(Cfg.FavoriteKey.Value)) return;
             var player = Player.m_localPlayer;
-            var iv = InventoryGui.instance;
-            if (player == null || iv == null) return;
-            var it = ChestFeatures.HoveredItem(iv, out var owner);
+            var gui = InventoryGui.instance;
+            if (player == null || gui == null) return;
+            var it = ChestFeatures.HoveredItem(gui, out var owner);
             // Items hovered in a chest or another inventory cannot be favorited.
             if (it == null || owner != player.GetInventory()) return;
             string name = Localization.instance.Localize(it.m_shared.m_name);
@@ -327,27 +327,27 @@ namespace DranoTia {
                 case ItemDrop.ItemData.ItemType.Shield: { var l = p.LeftItem ?? HiddenLeft(p); wornItem = l?.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Shield ? l : null; mode = 3; what = L.T("Blocken", "Block"); break; }
                 default:
                     if (!IsWeapon(item)) return null;
-                    var r = p.RightItem; var l2 = p.LeftItem;
+                    var r = p.RightItem; var left = p.LeftItem;
                     // Put-away items are used only when both hands are empty.
-                    if (r == null && l2 == null) { r = HiddenRight(p); l2 = HiddenLeft(p); }
+                    if (r == null && left == null) { r = HiddenRight(p); left = HiddenLeft(p); }
                     // The right-hand weapon is preferred over the left.
-                    wornItem = IsWeapon(r) ? r : (IsWeapon(l2) ? l2 : null);
+                    wornItem = IsWeapon(r) ? r : (IsWeapon(left) ? left : null);
                     mode = 1; what = L.T("Schaden", "Damage");
                     break;
             }
             // && binds tighter than ||. The worn item's own tooltip gets no line, but the same
             // item at another quality (upgrade preview) still does.
             if (wornItem == null || ReferenceEquals(wornItem, item) && quality == wornItem.m_quality) return null;
-            float a, b;
+            float itemValue, wornValue;
             switch (mode)
             {
-                case 1: a = Damage(item.GetDamage(quality, worldLevel)); b = Damage(wornItem.GetDamage(wornItem.m_quality, wornItem.m_worldLevel)); break;
-                case 2: a = item.GetArmor(quality, worldLevel); b = wornItem.GetArmor(wornItem.m_quality, wornItem.m_worldLevel); break;
-                default: a = item.GetBaseBlockPower(quality); b = wornItem.GetBaseBlockPower(wornItem.m_quality); break;
+                case 1: itemValue = Damage(item.GetDamage(quality, worldLevel)); wornValue = Damage(wornItem.GetDamage(wornItem.m_quality, wornItem.m_worldLevel)); break;
+                case 2: itemValue = item.GetArmor(quality, worldLevel); wornValue = wornItem.GetArmor(wornItem.m_quality, wornItem.m_worldLevel); break;
+                default: itemValue = item.GetBaseBlockPower(quality); wornValue = wornItem.GetBaseBlockPower(wornItem.m_quality); break;
             }
             // Rounded before choosing colour and sign. 52.4 against 48.0 shows +4, and a gap under
             // 0.5 shows ±0.
-            float d = Mathf.Round(a - b);
+            float d = Mathf.Round(itemValue - wornValue);
             string col = d > 0 ? "#7CFC00" : (d < 0 ? "#FF6060" : "#B0B0B0");
             string sign = d > 0 ? "+" : (d < 0 ? "−" : "±");
             var sb = new System.Text.StringBuilder();

@@ -34,7 +34,7 @@ namespace DranoTia
             {
                 // With no extra rows enabled, the row limit handed to RescueItems is the vanilla
                 // rows plus Extra, capped at 9; 5 plus 6 gives 9.
-                ExtraSlots.RescueItems(inv, Mathf.Min(9, InventorySize.VanillaRows(__instance) + InventorySize.Extra));
+                ExtraSlots.RescueItems(inv, Mathf.Min(InventorySize.MaxRows, InventorySize.VanillaRows(__instance) + InventorySize.Extra));
                 return;
             }
 
@@ -72,9 +72,9 @@ namespace DranoTia
                 // Extra-row items that KeepOnDeath rejects go to a free normal slot, lowest row
                 // first (off the hotbar row); once none is free, the rest stay where they are.
                 if (ExtraSlots.KeepOnDeath(it, vh)) continue;
-                Vector2i n = ExtraSlots.FindFreeNormal(inv, false);
-                if (n.x < 0) break;
-                it.m_gridPos = n;
+                Vector2i free = ExtraSlots.FindFreeNormal(inv, false);
+                if (free.x < 0) break;
+                it.m_gridPos = free;
                 moved = true;
             }
             // Changed fires once, and only if something moved.

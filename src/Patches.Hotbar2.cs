@@ -47,7 +47,7 @@ namespace DranoTia
         {
             int vh = ExtraSlots.BaseHeight(inv);
             if (vh < 0) return 1;
-            return vh + 2;
+            return vh + ExtraSlots.QuickRow;
         }
 
         internal static bool ModifierHeld()
@@ -101,7 +101,7 @@ namespace DranoTia
                     slot.Equipped.SetActive(false);
                     slot.Queued.SetActive(false);
                     slot.Amount.gameObject.SetActive(false);
-                    slot.StackText = -1;
+                    slot.ShownStack = -1;
                     continue;
                 }
                 slot.Icon.gameObject.SetActive(true);
@@ -131,12 +131,12 @@ namespace DranoTia
                 if (it.m_shared.m_maxStackSize > 1)
                 {
                     slot.Amount.gameObject.SetActive(true);
-                    // The text is rebuilt only when the stack changes; StackText starting at -1
+                    // The text is rebuilt only when the stack changes; ShownStack starting at -1
                     // forces the first write.
-                    if (slot.StackText != it.m_stack)
+                    if (slot.ShownStack != it.m_stack)
                     {
                         slot.Amount.text = it.m_stack + " / " + it.m_shared.m_maxStackSize;
-                        slot.StackText = it.m_stack;
+                        slot.ShownStack = it.m_stack;
                     }
                 }
                 else slot.Amount.gameObject.SetActive(false);
@@ -225,7 +225,7 @@ namespace DranoTia
             public GameObject Equipped;
             public GameObject Queued;
             public GameObject Selected;
-            public int StackText = -1;
+            public int ShownStack = -1;
         }
     }
 }
