@@ -197,10 +197,10 @@ namespace DranoTia
                     int take = Math.Min(avail, remaining);
                     ContainerTracker.ClaimOwnership(c);
                     // A copy is used so the player's own arguments keep the lowered amount.
-                    object[] ra = (object[])__args.Clone();
-                    ra[1] = take;
+                    object[] takeArgs = (object[])__args.Clone();
+                    takeArgs[1] = take;
                     // remaining drops only after a removal that did not throw.
-                    try { __originalMethod.Invoke(inv, ra); remaining -= take; }
+                    try { __originalMethod.Invoke(inv, takeArgs); remaining -= take; }
                     catch (Exception e) { Plugin.LogWarn("Konnte nicht aus Kiste entnehmen: " + e.Message); }
                 }
             }
@@ -215,30 +215,30 @@ namespace DranoTia
 
         private static object[] BuildCountArgs(MethodBase remove, object[] removeArgs)
         {
-            ParameterInfo[] ra = remove.GetParameters();
-            ParameterInfo[] ca = Inventory_CountItems.Target.GetParameters();
+            ParameterInfo[] removeParams = remove.GetParameters();
+            ParameterInfo[] countParams = Inventory_CountItems.Target.GetParameters();
             string name = null;
-            List<object> titles = new List<object>();
+            List<object> ints = new List<object>();
             List<object> flags = new List<object>();
             bool amountSeen = false;
             // The first int is the amount and is skipped; later ints and all bools fill
             // CountItems' int and bool parameters in order.
-            for (int i = 0; i < ra.Length; i++)
+            for (int i = 0; i < removeParams.Length; i++)
             {
-                Type t = ra[i].ParameterType;
+                Type t = removeParams[i].ParameterType;
                 if (t == typeof(string)) { name = (string)removeArgs[i]; }
-                else if (t == typeof(int)) { if (!amountSeen) { amountSeen = true; } else { titles.Add(removeArgs[i]); } }
+                else if (t == typeof(int)) { if (!amountSeen) { amountSeen = true; } else { ints.Add(removeArgs[i]); } }
                 else if (t == typeof(bool)) { flags.Add(removeArgs[i]); }
             }
-            object[] args = new object[ca.Length];
+            object[] args = new object[countParams.Length];
             int ti = 0, fi = 0;
-            for (int i = 0; i < ca.Length; i++)
+            for (int i = 0; i < countParams.Length; i++)
             {
-                Type t = ca[i].ParameterType;
+                Type t = countParams[i].ParameterType;
                 if (t == typeof(string)) { args[i] = name; }
-                else if (t == typeof(int)) { args[i] = ti < titles.Count ? titles[ti++] : ca[i].DefaultValue; }
-                else if (t == typeof(bool)) { args[i] = fi < flags.Count ? flags[fi++] : ca[i].DefaultValue; }
-                else { args[i] = ca[i].DefaultValue; }
+                else if (t == typeof(int)) { args[i] = ti < ints.Count ? ints[ti++] : countParams[i].DefaultValue; }
+                else if (t == typeof(bool)) { args[i] = fi < flags.Count ? flags[fi++] : countParams[i].DefaultValue; }
+                else { args[i] = countParams[i].DefaultValue; }
             }
             return args;
         }

@@ -52,17 +52,17 @@ namespace DranoTia
             AccessTools.Method(typeof(InventoryGui), "UpdateCraftingPanel", new[] { typeof(bool) });
 
         // pair is InventoryGui.RecipeDataPair, a struct holding Recipe and ItemData
-        private static PropertyInfo _rp, _ip, _ep;
+        private static PropertyInfo _recipeProp, _dataProp, _elementProp;
 
         private static Recipe RecipeOf(object pair)
         {
             // Stays null before the first Apply with a non-empty recipe list.
-            return _rp == null ? null : _rp.GetValue(pair, null) as Recipe;
+            return _recipeProp == null ? null : _recipeProp.GetValue(pair, null) as Recipe;
         }
 
         private static ItemDrop.ItemData DataOf(object pair)
         {
-            return _ip == null ? null : _ip.GetValue(pair, null) as ItemDrop.ItemData;
+            return _dataProp == null ? null : _dataProp.GetValue(pair, null) as ItemDrop.ItemData;
         }
 
         // raw item -> cooked item, taken from the station recipes
@@ -344,14 +344,14 @@ namespace DranoTia
             Stat = delegate (object pair)
             {
                 Recipe r = RecipeOf(pair);
-                ItemDrop.ItemData owned = r == null || r.m_item == null ? null : r.m_item.m_itemData;
-                if (owned?.m_shared == null) return 0f;
-                int q = CraftQuality(pair, owned);
+                ItemDrop.ItemData item = r == null || r.m_item == null ? null : r.m_item.m_itemData;
+                if (item?.m_shared == null) return 0f;
+                int q = CraftQuality(pair, item);
                 switch (Gear.SortMode)
                 {
-                    case 1: return CombatDamage(owned.GetDamage(q, 0f));
-                    case 2: return owned.GetArmor(q, 0f);
-                    case 3: return owned.GetBaseBlockPower(q);
+                    case 1: return CombatDamage(item.GetDamage(q, 0f));
+                    case 2: return item.GetArmor(q, 0f);
+                    case 3: return item.GetBaseBlockPower(q);
                     default: return 0f;
                 }
             },
@@ -387,12 +387,12 @@ namespace DranoTia
                 // from the first element. RecipeOf and DataOf return null until this has run, so
                 // it must precede ProfileFor and Any.
                 Type t = list[0].GetType();
-                _rp = t.GetProperty("Recipe");
-                _ip = t.GetProperty("ItemData");
-                _ep = t.GetProperty("InterfaceElement");
+                _recipeProp = t.GetProperty("Recipe");
+                _dataProp = t.GetProperty("ItemData");
+                _elementProp = t.GetProperty("InterfaceElement");
                 // ItemData is not required; without it DataOf yields null and CraftQuality falls
                 // back to quality 1.
-                if (_rp != null && _ep != null)
+                if (_recipeProp != null && _elementProp != null)
                 {
                     bool unknown;
                     profile = ProfileFor(station, out unknown);
@@ -504,7 +504,7 @@ namespace DranoTia
                 }
                 foreach (object pair in buckets[i])
                 {
-                    GameObject element = _ep.GetValue(pair, null) as GameObject;
+                    GameObject element = _elementProp.GetValue(pair, null) as GameObject;
                     if (open)
                     {
                         list.Add(pair); // its index doubles as the click target

@@ -263,8 +263,8 @@ internal static class CultivatorGrid
             go.transform.localPosition = src.InverseTransformPoint(r.transform.position);
             go.transform.localRotation = Quaternion.Inverse(src.rotation) * r.transform.rotation;
             var gs = src.lossyScale;
-            var ws2 = r.transform.lossyScale;
-            go.transform.localScale = new Vector3(gs.x != 0 ? ws2.x / gs.x : ws2.x, gs.y != 0 ? ws2.y / gs.y : ws2.y, gs.z != 0 ? ws2.z / gs.z : ws2.z);
+            var rendererScale = r.transform.lossyScale;
+            go.transform.localScale = new Vector3(gs.x != 0 ? rendererScale.x / gs.x : rendererScale.x, gs.y != 0 ? rendererScale.y / gs.y : rendererScale.y, gs.z != 0 ? rendererScale.z / gs.z : rendererScale.z);
             go.AddComponent<MeshFilter>().sharedMesh = mesh;
             var mr = go.AddComponent<MeshRenderer>();
             mr.sharedMaterials = r.sharedMaterials;
@@ -311,7 +311,7 @@ internal static class CultivatorGrid
         int ok = 0;
         for (int i = 0; i < cells.Count; i++)
         {
-            var obj = _ghosts[i];
+            var copy = _ghosts[i];
             bool allowed = CanPlant(piece, plant, cells[i]);
             // The main plant also needs a set, so the extra cell counted as the (ok+1)th needs
             // ok+2 sets on hand. For example, with 3 sets the first two allowed cells stay normal
@@ -319,15 +319,15 @@ internal static class CultivatorGrid
             bool haveStuff = allowed && (free || sets >= ok + 2);
             if (allowed) ok++;
             state.Add(!allowed ? 2 : !haveStuff ? 1 : 0);
-            if (!obj) continue;
+            if (!copy) continue;
             // Blocked cells hide their copy and show only the grey outline.
-            obj.SetActive(allowed);
+            copy.SetActive(allowed);
             if (!allowed) continue;
-            obj.transform.SetPositionAndRotation(cells[i], ghost.transform.rotation);
+            copy.transform.SetPositionAndRotation(cells[i], ghost.transform.rotation);
             bool wantRed = !haveStuff && Cfg.GridSeedInfo.Value;
             // Colour is only changed when the wanted state differs from the cached one in
             // _ghostRed.
-            if (_ghostRed[i] != wantRed) { SetRed(obj, wantRed); _ghostRed[i] = wantRed; }
+            if (_ghostRed[i] != wantRed) { SetRed(copy, wantRed); _ghostRed[i] = wantRed; }
         }
         // The main cell shows as short of material when not even one set is on hand.
         UpdateLines(player, ghost.transform.position, plant, state, free || sets >= 1);
@@ -401,7 +401,7 @@ internal static class CultivatorGrid
         // Each outline has four edges with four points each. Every point is dropped onto the
         // ground and lifted 6 cm, so the line follows slopes without sinking into the terrain.
         // loop closes the square.
-        var corners = new Vector3[16];
+        var points = new Vector3[16];
         int idx = 0;
         for (int n = 0; n < cells.Count; n++)
         {
@@ -416,19 +416,19 @@ internal static class CultivatorGrid
             var c1 = c - f * half + r * half;
             var c2 = c + f * half + r * half;
             var c3 = c + f * half - r * half;
-            var corner = new[] { c0, c1, c2, c3 };
+            var corners = new[] { c0, c1, c2, c3 };
             for (int ci = 0; ci < 4; ci++)
                 for (int k = 0; k < 4; k++)
                 {
-                    var a = corner[ci];
-                    var b = corner[(ci + 1) % 4];
+                    var a = corners[ci];
+                    var b = corners[(ci + 1) % 4];
                     var p = Vector3.Lerp(a, b, k / 4f);
                     if (ZoneSystem.instance != null) p.y = ZoneSystem.instance.GetGroundHeight(p);
                     p.y += 0.06f;
-                    corners[ci * 4 + k] = p;
+                    points[ci * 4 + k] = p;
                 }
-            lr.positionCount = corners.Length;
-            lr.SetPositions(corners);
+            lr.positionCount = points.Length;
+            lr.SetPositions(points);
         }
     }
 
